@@ -71,6 +71,8 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
                     CancelDocument();
                     break;
                 case "pageChange":
+                    GetWeeklyStockCountColumn();
+                    GetWeeklyStockData(new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1), DateTime.Now);
                     GenerateXMLData();
                     break;
                 case "updateStockCount":
