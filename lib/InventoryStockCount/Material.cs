@@ -61,10 +61,10 @@ namespace InventoryStockCount
             return materialList;
         }
 
-        // The counted lines that differ from the system amount: what approval posts.
+        // The counted lines that differ from the system amount (an uncounted line has DiffAmount 0): what approval posts.
         public List<Material> MaterialDailyAdjustList(CDBUtil dbUtil, MySqlConnection conn, int invId, int documentId)
         {
-            return MaterialAdjustmentList(dbUtil, conn, invId, documentId).FindAll(m => m.MaterialAmount >= 0 && m.DiffAmount != 0);
+            return MaterialAdjustmentList(dbUtil, conn, invId, documentId).FindAll(m => m.DiffAmount != 0);
         }
 
         public int CountMaterials(MySqlConnection conn, int documentId, int invId, bool countedOnly)
