@@ -56,6 +56,10 @@ public class StockCountAdjustmentDataTests
     [Fact]
     public void LoadOpensTheMonthsCountOnceAndAnswersItAfterwards()
     {
+        // A remark longer than the column stops the count's creation: the load answers save 0 and opens nothing.
+        Assert.Equal("0", (string)Get("action=load&remark=" + new string('x', 501))["save"]);
+        Assert.Equal(0L, Sql("select count(*) from document where DocumentTypeID=57 and DocumentStatus=1"));
+
         JObject first = Get("action=load&autoCount=1");
         Assert.Equal(1, (int)first["documentStatus"]);
         Assert.Equal(new[] { "1.50", "3.00", "1.00" }, first["rows"].Select(r => (string)r["summary"]));

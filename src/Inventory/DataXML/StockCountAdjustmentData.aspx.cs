@@ -297,7 +297,7 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
 
     }
 
-    protected void SaveStockCountMaterial()
+    protected bool SaveStockCountMaterial()
     {
         string autoCount = "0"; //0=อ่าน qty ที่นับได้ // 1=ไม่อ่าน qty ที่นับได้
         try
@@ -341,7 +341,9 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
             Response.Clear();
             Response.ContentType = "application/json";
             Response.Write("{\"save\":\"0\", \"mesg\":\"Error! ไม่สามารถทำการบันทึกข้อมูลได้\", \"logPath\":\"../../LogFiles/StockCountAdjustmentDataXML.txt\"}");
+            return false;
         }
+        return true;
     }
 
     protected void LoadData()
@@ -364,7 +366,6 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
             m.DocumentTypeID = 57;
             m.DocumentTypeIdStr = "58,59";
             List<Material> materialAdjustList = new List<Material>();
-            materialAdjustList = m.MaterialAdjustmentList(dbUtil, conn, invId, stockAdjust.DocumentId);
 
             if (stockAdjust.DocumentId != 0)
             {
@@ -372,6 +373,7 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
                 {
                     RecalculateStockCount(invId, stockAdjust.DocumentId, staffId, operationDateTo);
                 }
+                materialAdjustList = m.MaterialAdjustmentList(dbUtil, conn, invId, stockAdjust.DocumentId);
 
                 GenerateXMLData(materialAdjustList, m.Remark, stockAdjust.DocumentId, stockAdjust.DocumentStatus);
             }
@@ -382,8 +384,10 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
 
                 if (dtStockCountData.Rows.Count > 0)
                 {
-                    SaveStockCountMaterial();
-                    LoadData();
+                    if (SaveStockCountMaterial())
+                    {
+                        LoadData();
+                    }
                 }
                 else
                 {
