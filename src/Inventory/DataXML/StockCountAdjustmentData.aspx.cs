@@ -268,7 +268,7 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
         if (POSInventoryPOROModule.POSInventoryPOROModule.StockCount_AddDocDetail(dbUtil, conn, documentId, invId, materialId, summaryAmount, countAmount, unitLargeId, true, ref errorMessage))
         {
             string diffAmount = 0.ToString(formatClass.MaterialQtyFormat, culture);
-            decimal calculatedDiffAmount = Convert.ToDecimal(countAmount) - Convert.ToDecimal(summaryAmount);
+            decimal calculatedDiffAmount = countAmount - summaryAmount;
 
             if (calculatedDiffAmount < 0)
             {
@@ -334,7 +334,7 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
         stockAdjust.Remark = remark;
         stockAdjust.DocumentId = d.DocumentId;
 
-        if (!stockAdjust.SaveCountData(dbUtil, conn, Convert.ToInt32(staffId), materialConvertList))
+        if (!stockAdjust.SaveCountData(dbUtil, conn, staffId, materialConvertList))
         {
             LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles/"), "StockCountAdjustmentDataXML.aspx", "SaveCountData", stockAdjust.RefResultText);
 
@@ -539,15 +539,15 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
 
                 sbXML.Append("{");
                 sbXML.Append("\"id\":" + (i + 1) + ",");
-                sbXML.Append("\"mcode\": \"" + materialList[i].MaterialCode.ToString().Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim() + "\",");
-                sbXML.Append("\"mname\":\"" + materialList[i].MaterialName.ToString().Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim() + "\",");
+                sbXML.Append("\"mcode\": \"" + materialList[i].MaterialCode.Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim() + "\",");
+                sbXML.Append("\"mname\":\"" + materialList[i].MaterialName.Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim() + "\",");
                 sbXML.Append("\"summary\":\"" + materialList[i].ProductDiscountAmount.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
                 sbXML.Append("\"unitSmallAmount\":\"" + materialList[i].UnitSmallAmount.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
                 sbXML.Append("\"mcountremain\":\"" + materialList[i].ProductDiscountAmount.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
                 sbXML.Append("\"mcountamount\":\"" + materialAmountStr + "\",");
                 sbXML.Append("\"mdiffdisplay\":\"" + diffAmountStr + "\",");
                 sbXML.Append("\"mdiff\":\"" + materialList[i].DiffAmount.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
-                sbXML.Append("\"munit\":\"" + materialList[i].MaterialUnitName.ToString().Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim() + "\",");
+                sbXML.Append("\"munit\":\"" + materialList[i].MaterialUnitName.Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim() + "\",");
                 sbXML.Append("\"mcostperunit\":\"\",");
                 sbXML.Append("\"mtotalcost\":\"\",");
                 sbXML.Append("\"mid\":\"" + materialList[i].MaterialId.ToString() + "\",");
