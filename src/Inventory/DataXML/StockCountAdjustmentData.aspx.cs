@@ -93,8 +93,7 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
         Material m = new Material();
         m.DocumentTypeID = 57;
         m.DocumentTypeIdStr = "58,59";
-        List<Material> materialAdjustList = new List<Material>();
-        materialAdjustList = m.MaterialAdjustmentList(dbUtil, conn, invId, documentId);
+        List<Material> materialAdjustList = m.MaterialAdjustmentList(dbUtil, conn, invId, documentId);
         DateTime operationDateFrom, operationDateTo;
         operationDateFrom = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
         operationDateTo = operationDate;
@@ -365,7 +364,6 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
             Material m = new Material();
             m.DocumentTypeID = 57;
             m.DocumentTypeIdStr = "58,59";
-            List<Material> materialAdjustList = new List<Material>();
 
             if (stockAdjust.DocumentId != 0)
             {
@@ -373,7 +371,7 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
                 {
                     RecalculateStockCount(invId, stockAdjust.DocumentId, staffId, operationDateTo);
                 }
-                materialAdjustList = m.MaterialAdjustmentList(dbUtil, conn, invId, stockAdjust.DocumentId);
+                List<Material> materialAdjustList = m.MaterialAdjustmentList(dbUtil, conn, invId, stockAdjust.DocumentId);
 
                 GenerateXMLData(materialAdjustList, m.Remark, stockAdjust.DocumentId, stockAdjust.DocumentStatus);
             }
@@ -465,11 +463,9 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
             sbXML.Append("\"rows\":[");
             for (int i = 0; i <= dtStockCountData.Rows.Count - 1; i++)
             {
-                decimal materialAmount = new decimal(0);
-                string materialAmountStr = "";
                 decimal unitSmallAmount = Convert.ToDecimal(dtStockCountData.Rows[i]["Summary"]);
-                materialAmount = StockCardModule.ConvertMaterialAmountInStockCountToStockCountUnit(dtStockCountData, i, "Summary");
-                materialAmountStr = materialAmount.ToString(formatClass.MaterialQtyFormat, culture);
+                decimal materialAmount = StockCardModule.ConvertMaterialAmountInStockCountToStockCountUnit(dtStockCountData, i, "Summary");
+                string materialAmountStr = materialAmount.ToString(formatClass.MaterialQtyFormat, culture);
                 sbXML.Append("{");
                 sbXML.Append("\"id\":\"" + (i + 1) + "\",");
                 sbXML.Append("\"mcode\": \"" + dtStockCountData.Rows[i]["MaterialCode"].ToString().Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim() + "\",");
