@@ -144,15 +144,15 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
     protected void StockCountHistoryDetail()
     {
         int invId = int.Parse(Request.Params.Get("invId"));
-        bool GetBackup = false;
+        bool getBackup = false;
         int documentStatus = int.Parse(Request.Params.Get("documentStatus"));
         if (documentStatus == 2)
         {
-            GetBackup = true;
+            getBackup = true;
         }
         else
         {
-            GetBackup = false;
+            getBackup = false;
         }
         int documentId = Convert.ToInt32(Request.Params["documentId"]);
         Material m = new Material();
@@ -160,7 +160,7 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
         m.DocumentTypeIdStr = "58,59";
 
         StockCountHistory histDetail = new StockCountHistory();
-        List<Material> materialHistoryList = histDetail.stockCountAdjustmentHistoryDetail(dbUtil, conn, invId, documentId, GetBackup);
+        List<Material> materialHistoryList = histDetail.stockCountAdjustmentHistoryDetail(dbUtil, conn, invId, documentId, getBackup);
 
         GenerateXMLData(materialHistoryList, histDetail.Remark, documentId, documentStatus);
     }
