@@ -589,15 +589,15 @@ public partial class Inventory_DataXML_StockCountAdjustmentData : System.Web.UI.
             for (int i = 0; i <= stockCountHistoryList.Count - 1; i++)
             {
                 string strDateApproved;
-                if (stockCountHistoryList[i].DocumentStatus.ToString() == "1")
+                if (stockCountHistoryList[i].DocumentStatus == 1)
                 {
                     strStatus = "1";
                 }
-                else if (stockCountHistoryList[i].DocumentStatus.ToString() == "2")
+                else if (stockCountHistoryList[i].DocumentStatus == 2)
                 {
                     strStatus = "2";
                 }
-                else if (stockCountHistoryList[i].DocumentStatus.ToString() == "99")
+                else if (stockCountHistoryList[i].DocumentStatus == 99)
                 {
                     strStatus = "99";
                 }
